@@ -23,7 +23,7 @@ namespace TerraCompanion
             // reports the mod as failed.
             if (File.Exists(target)) return;
             Directory.CreateDirectory(Path.GetDirectoryName(target));
-            File.Copy(Path.Combine(Path.Combine(modPath, "Portraits"), file), target);
+            File.Copy(Path.Combine(modPath, "Portraits", file), target);
             Main.Log.Log("[TerraCompanion] Installed portrait " + target);
         }
     }
