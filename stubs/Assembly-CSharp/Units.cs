@@ -33,7 +33,7 @@ namespace Kingmaker
         public static void LoadSave(string gameId)
         {
             Instance = new Game { Player = new Player(gameId) };
-            Instance.Player.MainCharacter = Instance.SpawnUnit(GameData.MainCharacter, new Vector3(0f, 0f, 0f));
+            Instance.Player.MainCharacter = new UnitEntityData(GameData.MainCharacter, new Vector3(0f, 0f, 0f));
             Instance.Player.AddCompanion(Instance.Player.MainCharacter);
             Instance.LoadArea();
         }
@@ -103,7 +103,7 @@ namespace Kingmaker.EntitySystem.Entities
         {
             Blueprint = blueprint;
             Position = position;
-            Inventory = (blueprint.m_StartingInventory ?? new BlueprintItemReference[0]).Select(r => r.Get()).Where(i => i != null).ToList();
+            Inventory = blueprint.m_StartingInventory.Select(r => r.Get()).Where(i => i != null).ToList();
         }
 
         public string CharacterName => Blueprint.CharacterName;
