@@ -16,12 +16,12 @@ namespace TerraCompanion
             // left untouched.
             if (prog.CharacterLevel >= target) return;
 
-            var fighter = ResourcesLibrary.TryGetBlueprint<BlueprintCharacterClass>(
-                Kingmaker.Blueprints.BlueprintGuid.Parse("45a4607686d96a1498891b3286121780"));
-            if (fighter == null) return;
+            var magus = ResourcesLibrary.TryGetBlueprint<BlueprintCharacterClass>(
+                BlueprintGuid.Parse(Terra.MagusGuid));
+            if (magus == null) return;
 
             int before = prog.CharacterLevel, guard = 0;
-            while (prog.CharacterLevel < target && guard++ < 20) prog.AddClassLevel(fighter);
+            while (prog.CharacterLevel < target && guard++ < 20) prog.AddClassLevel(magus);
 
             // Reapply features for the new levels, then recalculate HP.
             prog.ReapplyFeaturesOnLevelUp();
