@@ -122,7 +122,7 @@ namespace TerraCompanion
             Array arch = Array.CreateInstance(archF.FieldType.GetElementType(), 1);
             arch.SetValue(MakeRef(archF.FieldType.GetElementType(), EldritchScionGuid), 0);
             archF.SetValue(comp, arch);
-            SetField(comp, "Levels", 3);
+            SetField(comp, "Levels", Level.Target);
             Type statType = Field(comp, "RaceStat").FieldType;
             SetField(comp, "RaceStat", Enum.Parse(statType, "Charisma"));
             SetField(comp, "LevelsStat", Enum.Parse(statType, "Charisma"));
