@@ -148,9 +148,9 @@ namespace TerraCompanion
         private static DialogSpeaker MakeSpeaker()
         {
             var s = new DialogSpeaker();
-            // The speaker points at a blueprint by fixed GUID; the reference is built from the
+            // The speaker points at Terra's blueprint by its GUID; the reference is built from the
             // field's own type.
-            Terra.SetField(s, "m_Blueprint", Terra.MakeRef(Terra.Field(s, "m_Blueprint").FieldType, "7e44a0007e44a0007e44a0007e44a000"));
+            Terra.SetField(s, "m_Blueprint", Terra.MakeRef(Terra.Field(s, "m_Blueprint").FieldType, Terra.TerraGuid));
             Terra.SetField(s, "NoSpeaker", false);
             return s;
         }

@@ -98,7 +98,7 @@ namespace TerraCompanion
             List<BlueprintComponent> comps = ((BlueprintComponent[])GetField(terra, "Components")).Where(c => c.GetType().Name != "AddClassLevels").ToList();
             comps.Add(BuildClassLevels());
             SetField(terra, "Components", comps.ToArray());
-            GiveGear(terra, new[] { "7e44e6667e44e6667e44e6667e44e666", "254755ca73eb52a4d8ab1a663106659b", "becc4c1d40a77814f98c0b175e92d17c", "7e44e5557e44e5557e44e5557e44e555" });
+            GiveGear(terra, new[] { Kit.BladeGuid, "254755ca73eb52a4d8ab1a663106659b", "becc4c1d40a77814f98c0b175e92d17c", Kit.RibbonGuid });
 
             // The unit is cached only after all fields are set, so the early-return check at the
             // top never sees a half-built Terra. Any exception before this point leaves the
