@@ -45,8 +45,6 @@ namespace TerraCompanion
 
         internal static void Create()
         {
-            var cache = ResourcesLibrary.BlueprintsCache;
-
             // The Trance ability's GUID is the only marker of whether Create already ran.
             // Blueprints must not be added to the cache twice, so this check has to stay ahead of
             // any construction.
