@@ -151,10 +151,10 @@ namespace TerraCompanion
         static BlueprintComponent MakeResourceLogic(BlueprintAbilityResource res)
         {
             var rl = new Kingmaker.UnitLogic.Abilities.Components.AbilityResourceLogic();
-            Try(rl, "name", "$Terra_ResourceLogic_" + ((SimpleBlueprint)res).name);
+            Try(rl, "name", "$Terra_ResourceLogic_" + res.name);
             // This links to the resource by GUID through a blueprint reference of the field's own
             // type. The resource has to be cached under that GUID before the ability is used.
-            Terra.SetField(rl, "m_RequiredResource", Terra.MakeRef(Terra.Field(rl, "m_RequiredResource").FieldType, ((SimpleBlueprint)res).AssetGuid.ToString()));
+            Terra.SetField(rl, "m_RequiredResource", Terra.MakeRef(Terra.Field(rl, "m_RequiredResource").FieldType, res.AssetGuid.ToString()));
             Terra.SetField(rl, "m_IsSpendResource", true);
             // Each cast spends exactly 1 use from the pool.
             Terra.SetField(rl, "Amount", 1);
