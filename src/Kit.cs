@@ -236,7 +236,7 @@ namespace TerraCompanion
             var bcomps = ((BlueprintComponent[])(Terra.GetField(buff, "Components") ?? Array.Empty<BlueprintComponent>())).ToList();
 
             // ContextRankConfig: DamageDiceAlternative = 1 + characterLevel/4, at most 6.
-            var rankAc = r("Kingmaker.UnitLogic.Mechanics.Components.ContextRankConfig", ref asm);
+            var rankAc = Instantiate("Kingmaker.UnitLogic.Mechanics.Components.ContextRankConfig", asm);
             SetEnum(rankAc, "m_Type", AcRank);
             SetEnum(rankAc, "m_BaseValueType", "CharacterLevel");
             SetEnum(rankAc, "m_Progression", "OnePlusDivStep");
@@ -279,7 +279,7 @@ namespace TerraCompanion
             Terra.SetField(dur, "DiceCountValue", RankVal(asm, DurRank));
             Terra.SetField(dur, "BonusValue", RankVal(asm, DurRank));
 
-            var act = r("Kingmaker.UnitLogic.Mechanics.Actions.ContextActionApplyBuff", ref asm);
+            var act = Instantiate("Kingmaker.UnitLogic.Mechanics.Actions.ContextActionApplyBuff", asm);
             Terra.SetField(act, "m_Buff", Terra.MakeRef(Terra.Field(act, "m_Buff").FieldType, TranceBuffGuid));
             Terra.SetField(act, "UseDurationSeconds", false);
             Terra.SetField(act, "DurationValue", dur);
@@ -287,12 +287,12 @@ namespace TerraCompanion
             // ToCaster makes the buff always land on Terra herself, whatever the target is.
             Terra.SetField(act, "ToCaster", true);
 
-            var run = r("Kingmaker.UnitLogic.Abilities.Components.AbilityEffectRunAction", ref asm);
+            var run = Instantiate("Kingmaker.UnitLogic.Abilities.Components.AbilityEffectRunAction", asm);
             var actionList = new Kingmaker.ElementsSystem.ActionList();
             Terra.SetField(actionList, "Actions", new[] { (Kingmaker.ElementsSystem.GameAction)act });
             Terra.SetField(run, "Actions", actionList);
 
-            var dPerLvl = r("Kingmaker.UnitLogic.Mechanics.Components.ContextRankConfig", ref asm);
+            var dPerLvl = Instantiate("Kingmaker.UnitLogic.Mechanics.Components.ContextRankConfig", asm);
             // DurRank borrows a rank type that has nothing to do with its name, just to hold the
             // level. It must not be the same as AcRank, or the AC and duration values would
             // overwrite each other.
@@ -383,8 +383,8 @@ namespace TerraCompanion
         }
 
         /// <summary>
-        /// a is passed by ref but never assigned.
+        /// A new instance of the type with this full name in the given assembly.
         /// </summary>
-        static object r(string n, ref Assembly a) => Activator.CreateInstance(a.GetType(n));
+        static object Instantiate(string typeName, Assembly asm) => Activator.CreateInstance(asm.GetType(typeName));
     }
 }
